@@ -1,0 +1,31 @@
+using Microsoft.AspNetCore.Mvc;
+using PmsAdvanceReport.Data;
+
+namespace PmsAdvanceReport.Controllers;
+
+[ApiController]
+[Route("api/[controller]")]
+public class SchemaController : ControllerBase
+{
+    [HttpGet]
+    public IActionResult Generate(string dbName)
+    {
+        if (string.IsNullOrWhiteSpace(dbName))
+        {
+            return BadRequest(new { success = false, message = "Missing dbName" });
+        }
+
+        try
+        {
+            var extractor = new SchemaExtractor();
+            var path = "database/schema";
+            var files = extractor.GenerateSchemaFiles(dbName, path);
+            
+            return Ok(new { success = true, files = files });
+        }
+        catch (Exception ex)
+        {
+            return BadRequest(new { success = false, message = ex.Message });
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Data.OleDb;
+
+namespace PmsAdvanceReport.Services.Context;
+
+public interface IDatabaseConnectionFactory
+{
+    string GetConnectionString();
+    string GetConnectionString(string databaseName);
+    OleDbConnection CreateConnection();
+}
