@@ -7,6 +7,8 @@ using PmsAdvanceReport.Data;
 using PmsAdvanceReport.Models;
 using PmsAdvanceReport.Models.Reports;
 using PmsAdvanceReport.Services.Context;
+using SalesmanDailyHqtrCompanyReportVm = PmsAdvanceReport.Models.Reports.SalesmanDailyHqtrCompanyReportVm;
+using SalesmanGroupVm = PmsAdvanceReport.Models.Reports.SalesmanGroupVm;
 
 namespace PmsAdvanceReport.Controllers;
 

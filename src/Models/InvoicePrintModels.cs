@@ -203,3 +203,31 @@ public sealed class PrintAuthConfig
 
     public string SessionSalt { get; set; } = string.Empty;
 }
+
+/// <summary>
+/// Server actions to run on one rendered invoice; null folder or file name leaves the choice to
+/// the handler.
+/// </summary>
+public sealed class PrintDispatchRequest
+{
+    public List<string> Actions { get; set; } = new();
+
+    public string Html { get; set; } = string.Empty;
+
+    public string? OutputFolder { get; set; }
+
+    public string? FileName { get; set; }
+
+    public string? PrinterName { get; set; }
+}
+
+public sealed class PrintDispatchTaskResult
+{
+    public string Action { get; set; } = string.Empty;
+
+    public bool Success { get; set; }
+
+    public string Message { get; set; } = string.Empty;
+
+    public string? FilePath { get; set; }
+}

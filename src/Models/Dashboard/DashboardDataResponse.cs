@@ -26,3 +26,43 @@ public class ChartPointViewModel
 
     public decimal Value { get; set; }
 }
+
+public class DashboardMetricViewModel
+{
+    public string Title { get; set; } = string.Empty;
+
+    public string Value { get; set; } = string.Empty;
+
+    public string Change { get; set; } = string.Empty;
+
+    public string Tone { get; set; } = string.Empty;
+}
+
+public class ActivityItemViewModel
+{
+    public string Title { get; set; } = string.Empty;
+
+    public string Meta { get; set; } = string.Empty;
+
+    public string Status { get; set; } = string.Empty;
+}
+
+public class QuickLinkViewModel
+{
+    public string Title { get; set; } = string.Empty;
+
+    public string Description { get; set; } = string.Empty;
+
+    public string Icon { get; set; } = string.Empty;
+}
+
+public class LowStockItemViewModel
+{
+    public string ProductName { get; set; } = string.Empty;
+
+    public string Category { get; set; } = string.Empty;
+
+    public int AvailableQty { get; set; }
+
+    public int ReorderQty { get; set; }
+}

@@ -30,3 +30,42 @@ public class TopPartyDto
 	public string PartyName { get; set; } = string.Empty;
 	public decimal Amount { get; set; }
 }
+
+public class MetricCardDto
+{
+	public string Title { get; set; } = string.Empty;
+	public string Value { get; set; } = string.Empty;
+	public string Subtext { get; set; } = string.Empty;
+	public string Tone { get; set; } = string.Empty;
+}
+
+public class InvoiceListItemDto
+{
+	public string InvoiceNo { get; set; } = string.Empty;
+	public DateTime InvoiceDate { get; set; }
+	public string PartyName { get; set; } = string.Empty;
+	public decimal TotalAmount { get; set; }
+	public decimal TaxAmount { get; set; }
+	public int ItemCount { get; set; }
+	public string Type { get; set; } = string.Empty;
+}
+
+public class PurchaseListItemDto
+{
+	public string InvoiceNo { get; set; } = string.Empty;
+	public DateTime InvoiceDate { get; set; }
+	public string PartyName { get; set; } = string.Empty;
+	public decimal TotalAmount { get; set; }
+	public decimal TaxAmount { get; set; }
+	public int ItemCount { get; set; }
+}
+
+public class StockAlertDto
+{
+	public int ProductId { get; set; }
+	public string ProductName { get; set; } = string.Empty;
+	public string CompanyName { get; set; } = string.Empty;
+	public decimal CurrentQty { get; set; }
+	public decimal MinimumQty { get; set; }
+	public string BatchNo { get; set; } = string.Empty;
+}
