@@ -1,6 +1,7 @@
 -- Sample database for the OLE DB stand-in: the tables and columns that the program reads from the
 -- pharmacy ERP's Access file, as SQLite. Dates are relative to today, stored as
--- 'yyyy-MM-dd HH:mm:ss' text. Make it with: sqlite3 pms12.accdb < pms12.sql
+-- 'yyyy-MM-dd HH:mm:ss' text: L-1 to L-4 in the last week, L-5 to L-9 one in each of the five
+-- months before this one, at least 19 days back. Make it with: sqlite3 pms12.accdb < pms12.sql
 CREATE TABLE company (name TEXT(80), address1 TEXT(80), address2 TEXT(80), phone1 TEXT(20), bstno TEXT(20));
 CREATE TABLE district (districtno INTEGER, districtname TEXT(50));
 CREATE TABLE party (pcode INTEGER, pname TEXT(80), accounttype INTEGER, partydistrict INTEGER, address1 TEXT(80), address2 TEXT(80), phone1 TEXT(20), bstno TEXT(20));
@@ -34,7 +35,7 @@ INSERT INTO stock VALUES (1, 'B101', 12), (2, 'B201', 50), (3, 'B301', 15), (4, 
 INSERT INTO sale VALUES
  ('L-1', datetime(date('now')), 101, 201, 690, 34.5, 724.5, 2, 'CASH', 'By hand'),
  ('L-2', datetime(date('now')), 102, 202, 600, 30, 630, 1, 'CREDIT', 'VRL Logistics'),
- ('L-3', datetime(date('now', 'start of month')), 103, 201, 220, 11, 231, 2, 'CREDIT', ''),
+ ('L-3', datetime(date('now', '-1 day')), 103, 201, 220, 11, 231, 2, 'CREDIT', ''),
  ('L-4', datetime(date('now', '-3 days')), 104, NULL, 150, 7.5, 157.5, 1, 'CASH', ''),
  ('L-5', datetime(date('now', 'start of month', '-1 month', '+9 days')), 102, 203, 200, 10, 210, 1, 'CREDIT', ''),
  ('L-6', datetime(date('now', 'start of month', '-2 months', '+9 days')), 101, 202, 300, 15, 315, 1, 'CREDIT', ''),

@@ -6,6 +6,9 @@ namespace PmsAdvanceReport.Tests;
 
 public class DatabaseTests
 {
+    /// <summary>The sample's last week, which holds L-1 to L-4 whatever the day.</summary>
+    private static readonly string[] Week = { DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd"), DateTime.Today.ToString("yyyy-MM-dd") };
+
     [Fact]
     public async Task Start_opens_a_named_or_the_default_database_and_refuses_an_unknown_one()
     {
@@ -53,12 +56,13 @@ public class DatabaseTests
         var client = await app.OpenedClient();
 
         var summary = await TestApp.Json(await client.GetAsync("/api/sales/summary"));
-        Assert.Equal(9, summary.GetProperty("ytd").GetProperty("orderCount").GetInt32());
-        Assert.Equal(2880m, summary.GetProperty("ytd").GetProperty("orderValue").GetDecimal());
         Assert.Equal(30, summary.GetProperty("dailyTrend").GetArrayLength());
         Assert.Equal(1290m, summary.GetProperty("dailyTrend")[29].GetProperty("value").GetDecimal());
+        var today = await TestApp.Json(await client.GetAsync($"/api/sales/summary?fromDate={Week[0]}&toDate={Week[1]}"));
+        Assert.Equal(4, today.GetProperty("customRange").GetProperty("orderCount").GetInt32());
+        Assert.Equal(1660m, today.GetProperty("customRange").GetProperty("orderValue").GetDecimal());
 
-        var invoices = await TestApp.Json(await client.GetAsync("/api/sales/invoices"));
+        var invoices = await TestApp.Json(await client.GetAsync($"/api/sales/invoices?fromDate={Week[0]}&toDate={Week[1]}"));
         Assert.Equal(4, invoices.GetArrayLength());
         var searched = await TestApp.Json(await client.GetAsync("/api/sales/invoices?search=City"));
         Assert.Equal("L-1", searched.EnumerateArray().Single().GetProperty("invoiceNo").GetString());
@@ -109,7 +113,7 @@ public class DatabaseTests
 
         var filter = new
         {
-            fromDate = DateTime.Today.AddDays(-30),
+            fromDate = DateTime.Today.AddDays(-7),
             toDate = DateTime.Today,
             salesmanIds = new[] { 201 },
             hqtrId = 1,
@@ -129,7 +133,7 @@ public class DatabaseTests
         var allSalesmen = await TestApp.Json(await client.PostAsJsonAsync("/api/AdvanceReport/SalesmanDailyHqtrCompany", new
         {
             dbName = "pms12.accdb",
-            fromDate = DateTime.Today.AddDays(-30),
+            fromDate = DateTime.Today.AddDays(-7),
             toDate = DateTime.Today,
             allSalesmen = true,
             allHqtrs = true,

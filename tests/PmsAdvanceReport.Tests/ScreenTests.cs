@@ -68,7 +68,7 @@ public class ScreenTests
 
         var response = await client.PostAsync("/Reports/SalesmanDailyHqtrCompany", new FormUrlEncodedContent(new[]
         {
-            KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-30).ToString("yyyy-MM-dd")),
+            KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd")),
             KeyValuePair.Create("ToDate", DateTime.Today.ToString("yyyy-MM-dd")),
             KeyValuePair.Create("HqtrId", "0"),
             KeyValuePair.Create("CompanyIds", "301"),
