@@ -76,6 +76,11 @@ public class ReportsController : Controller
 
                 foreach (var item in dayGroup)
                 {
+                    if (!dayRow.CompanyAmounts.ContainsKey(item.CompanyName))
+                    {
+                        continue;
+                    }
+
                     dayRow.CompanyAmounts[item.CompanyName] += item.Amount;
                     salesmanVm.Totals[item.CompanyName] += item.Amount;
                 }

@@ -106,9 +106,9 @@ namespace PmsAdvanceReport.Data
                         string? isNullable = c.Table.Columns.Contains("IS_NULLABLE") ? Convert.ToString(c["IS_NULLABLE"]) : null;
 
                         string sqlType = MapOleDbDataTypeToSql(providerType, charMax);
-                        // Anything other than "YES", including a missing IS_NULLABLE, becomes NOT
-                        // NULL.
-                        string nullPart = (string.Equals(isNullable, "YES", StringComparison.OrdinalIgnoreCase)) ? "NULL" : "NOT NULL";
+                        // IS_NULLABLE comes as "YES" or as a boolean ("True"); anything else,
+                        // including a missing IS_NULLABLE, becomes NOT NULL.
+                        string nullPart = (string.Equals(isNullable, "YES", StringComparison.OrdinalIgnoreCase) || string.Equals(isNullable, bool.TrueString, StringComparison.OrdinalIgnoreCase)) ? "NULL" : "NOT NULL";
                         colDefs.Add($"    [{colName}] {sqlType} {nullPart}");
                     }
 

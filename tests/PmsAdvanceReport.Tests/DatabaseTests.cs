@@ -156,8 +156,8 @@ public class DatabaseTests
         Assert.Equal(8, files.Count);
         var sale = File.ReadAllText(files.Single(f => f.EndsWith("sale.sql")));
         Assert.Contains("CREATE TABLE [sale] (", sale);
-        Assert.Contains("[invdate] DATETIME NOT NULL", sale);
-        Assert.Contains("[gross] CURRENCY NOT NULL", sale);
+        Assert.Contains("[invdate] DATETIME NULL", sale);
+        Assert.Contains("[salespersonno] INTEGER NULL", sale);
 
         Assert.Equal(HttpStatusCode.BadRequest, (await client.GetAsync("/api/Schema?dbName=")).StatusCode);
     }

@@ -81,5 +81,16 @@ public class ScreenTests
         Assert.Contains("<h3>Suresh Patel</h3>", result);
         Assert.DoesNotContain("<th>Sun Pharma</th>", result);
         Assert.Contains("<tbody><tr><th></th> <th>682.50</th>  <th>693.00</th> </tr></tbody>", result);
+
+        var noCompany = await client.PostAsync("/Reports/SalesmanDailyHqtrCompany", new FormUrlEncodedContent(new[]
+        {
+            KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd")),
+            KeyValuePair.Create("ToDate", DateTime.Today.ToString("yyyy-MM-dd")),
+            KeyValuePair.Create("HqtrId", "0")
+        }));
+        Assert.Equal(HttpStatusCode.OK, noCompany.StatusCode);
+        var plain = await noCompany.Content.ReadAsStringAsync();
+        Assert.Contains("<h3>Ravi Kumar</h3>", plain);
+        Assert.Contains($"<tr><td>{DateTime.Today.AddDays(-1):dd MMM yyyy}</td>", plain);
     }
 }
