@@ -66,14 +66,15 @@ public class ScreenTests
         Assert.Contains("<option value=\"2\">Ujjain</option>", form);
         Assert.Contains("<option value=\"303\">Mankind Pharma</option>", form);
 
-        var response = await client.PostAsync("/Reports/SalesmanDailyHqtrCompany", new FormUrlEncodedContent(new[]
-        {
-            KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd")),
-            KeyValuePair.Create("ToDate", DateTime.Today.ToString("yyyy-MM-dd")),
-            KeyValuePair.Create("HqtrId", "0"),
-            KeyValuePair.Create("CompanyIds", "301"),
-            KeyValuePair.Create("CompanyIds", "303")
-        }));
+        Task<HttpResponseMessage> RunReport(params string[] companyIds) =>
+            client.PostAsync("/Reports/SalesmanDailyHqtrCompany", new FormUrlEncodedContent(new[]
+            {
+                KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd")),
+                KeyValuePair.Create("ToDate", DateTime.Today.ToString("yyyy-MM-dd")),
+                KeyValuePair.Create("HqtrId", "0")
+            }.Concat(companyIds.Select(id => KeyValuePair.Create("CompanyIds", id)))));
+
+        var response = await RunReport("301", "303");
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         var result = await response.Content.ReadAsStringAsync();
         Assert.Contains("<h3>BLANK</h3>", result);
@@ -82,12 +83,7 @@ public class ScreenTests
         Assert.DoesNotContain("<th>Sun Pharma</th>", result);
         Assert.Contains("<tbody><tr><th></th> <th>682.50</th>  <th>693.00</th> </tr></tbody>", result);
 
-        var noCompany = await client.PostAsync("/Reports/SalesmanDailyHqtrCompany", new FormUrlEncodedContent(new[]
-        {
-            KeyValuePair.Create("FromDate", DateTime.Today.AddDays(-7).ToString("yyyy-MM-dd")),
-            KeyValuePair.Create("ToDate", DateTime.Today.ToString("yyyy-MM-dd")),
-            KeyValuePair.Create("HqtrId", "0")
-        }));
+        var noCompany = await RunReport();
         Assert.Equal(HttpStatusCode.OK, noCompany.StatusCode);
         var plain = await noCompany.Content.ReadAsStringAsync();
         Assert.Contains("<h3>Ravi Kumar</h3>", plain);
