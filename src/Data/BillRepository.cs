@@ -311,13 +311,14 @@ LEFT JOIN district ON district.districtno = cust.partydistrict
             var parameters = new List<OleDbParameter>();
 
             // If filters would select ALL salesmen, ignore them so we also include invoices with NULL salesperson
+            // Only distinct real salesmen count: BLANK (0) and repeated ids don't make up the total.
             if (applySalesmanFilter && salesmanIds.Count > 0)
             {
                 try
                 {
                     using var allSalesmenCmd = new OleDbCommand("SELECT COUNT(DISTINCT pcode) FROM party WHERE accounttype = 30", con);
                     var totalSalesmen = Convert.ToInt32(allSalesmenCmd.ExecuteScalar() ?? 0);
-                    if (salesmanIds.Count >= totalSalesmen)
+                    if (salesmanIds.Where(id => id != 0).Distinct().Count() >= totalSalesmen)
                         applySalesmanFilter = false;
                 }
                 catch { }
@@ -330,7 +331,7 @@ LEFT JOIN district ON district.districtno = cust.partydistrict
                 {
                     using var allCompaniesCmd = new OleDbCommand("SELECT COUNT(DISTINCT product.company) FROM product", con);
                     var totalCompanies = Convert.ToInt32(allCompaniesCmd.ExecuteScalar() ?? 0);
-                    if (companyIds.Count >= totalCompanies)
+                    if (companyIds.Distinct().Count() >= totalCompanies)
                         applyCompanyFilter = false;
                 }
                 catch { }
@@ -445,7 +446,7 @@ LEFT JOIN district ON district.districtno = cust.partydistrict
                 if (applySalesmanFilter && salesmanIds.Count > 0 && !salesmanIds.Contains(saId))
                     continue;
 
-                if (!applyHqtrFilter && hqtrId.HasValue && hqtrId.Value != 0 && hqtrId.Value != hqId)
+                if (applyHqtrFilter && hqtrId.HasValue && hqtrId.Value != 0 && hqtrId.Value != hqId)
                     continue;
 
                 if (applyCompanyFilter && companyIds.Count > 0 && !companyIds.Contains(cmpId))

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Hosting;
 using PmsAdvanceReport.Models;
+using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -88,9 +89,11 @@ public sealed class PrintSecurityStore : IPrintSecurityStore
 
             using var hmac = new HMACSHA256(Convert.FromBase64String(GetConfig().SessionSalt));
             var expected = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(payload)));
-            // Only the signature is checked; the timestamp in the payload is never compared
-            // against the current time here.
-            return string.Equals(signature, expected, StringComparison.Ordinal);
+            // The signature is compared in constant time, and the token lives as long as the login
+            // cookie: five years from the timestamp in the payload.
+            var issued = DateTime.Parse(parts[0], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(signature), Encoding.UTF8.GetBytes(expected))
+                && issued.AddYears(5) > DateTime.UtcNow;
         }
         catch
         {

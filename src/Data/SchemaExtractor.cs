@@ -72,6 +72,9 @@ namespace PmsAdvanceReport.Data
                 {
                     // Fetch columns for this table; restrictions: [TABLE_CATALOG, TABLE_SCHEMA, TABLE_NAME, COLUMN_NAME]
                     var cols = conn.GetSchema("Columns", new string?[] { null, null, tbl, null });
+                    // The provider lists columns by name; the script keeps their ordinal order.
+                    cols.DefaultView.Sort = "ORDINAL_POSITION";
+                    cols = cols.DefaultView.ToTable();
 
                     var sb = new StringBuilder();
                     sb.AppendLine($"-- Schema for table: {tbl}");

@@ -24,7 +24,7 @@ namespace PmsAdvanceReport.Service
             using var cmd = new OleDbCommand(sql, conn);
 
             foreach (var p in parameters)
-                cmd.Parameters.AddWithValue("@p", p);
+                cmd.Parameters.AddWithValue("@p", p ?? DBNull.Value);
 
             using var da = new OleDbDataAdapter(cmd);
             var dt = new DataTable();
@@ -51,7 +51,7 @@ namespace PmsAdvanceReport.Service
             using var cmd = new OleDbCommand(sql, conn);
 
             foreach (var p in parameters)
-                cmd.Parameters.AddWithValue("@p", p);
+                cmd.Parameters.AddWithValue("@p", p ?? DBNull.Value);
 
             return cmd.ExecuteScalar();
         }

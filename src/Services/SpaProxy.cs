@@ -37,9 +37,14 @@ namespace PmsAdvanceReport.Services
                 httpRequest.Content = new StreamContent(request.Body);
             }
 
-            // Forward headers
+            // Forward headers, all but Host, which HttpClient sets from the target URL
             foreach (var header in request.Headers)
             {
+                if (string.Equals(header.Key, "Host", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+
                 // Headers the request collection rejects, such as Content-Type, are retried on the
                 // content; without a body they are lost.
                 if (!httpRequest.Headers.TryAddWithoutValidation(

@@ -137,10 +137,21 @@ public class DatabaseTests
             toDate = DateTime.Today,
             allSalesmen = true,
             allHqtrs = true,
+            hqtrId = 2,
             companyIds = new[] { 301 }
         }));
         Assert.Equal(new[] { "BLANK", "Ravi Kumar" }, allSalesmen.GetProperty("groups").EnumerateArray().Select(g => g.GetProperty("salesmanName").GetString()));
         Assert.Equal(682.5m, allSalesmen.GetProperty("grandTotals").GetProperty("Cipla Ltd").GetDecimal());
+
+        var allButAnil = await TestApp.Json(await client.PostAsJsonAsync("/api/AdvanceReport/SalesmanDailyHqtrCompany", new
+        {
+            fromDate = DateTime.Today.AddDays(-200),
+            toDate = DateTime.Today,
+            salesmanIds = new[] { 0, 201, 202 },
+            allHqtrs = true,
+            allCompanies = true
+        }));
+        Assert.DoesNotContain("Anil Mehta", allButAnil.GetProperty("groups").EnumerateArray().Select(g => g.GetProperty("salesmanName").GetString()));
     }
 
     [Fact]

@@ -1,5 +1,7 @@
 using System.Net;
 using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 
 namespace PmsAdvanceReport.Tests;
@@ -55,6 +57,14 @@ public class PrintTests
         var status = await TestApp.Json(await client.GetAsync("/api/PrintAuth/Status"));
         Assert.True(status.GetProperty("isAuthenticated").GetBoolean());
         Assert.Equal(token, status.GetProperty("cacheScope").GetString());
+
+        var config = JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ContentRoot, "AppData", "settings", "print", "auth", "print-auth.json")));
+        var oldPayload = $"{DateTime.UtcNow.AddYears(-6):O}|{Guid.NewGuid():N}";
+        using var hmac = new HMACSHA256(Convert.FromBase64String(config.RootElement.GetProperty("SessionSalt").GetString()!));
+        var oldToken = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{oldPayload}|{Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(oldPayload)))}"));
+        var old = new HttpRequestMessage(HttpMethod.Get, "/api/PrintAuth/Status");
+        old.Headers.Add("X-Print-Session", oldToken);
+        Assert.False((await TestApp.Json(await app.Client().SendAsync(old))).GetProperty("isAuthenticated").GetBoolean());
     }
 
     [Fact]

@@ -29,19 +29,20 @@ public class StartTests
             var body = await new StreamReader(context.Request.Body).ReadToEndAsync();
             context.Response.StatusCode = 203;
             context.Response.Headers["X-Front-End"] = "react";
-            await context.Response.WriteAsync($"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} {body}");
+            await context.Response.WriteAsync($"{context.Request.Host} {context.Request.Method} {context.Request.Path}{context.Request.QueryString} {body}");
         });
         await host.StartAsync();
 
+        var frontEndHost = new Uri(host.Urls.Single()).Authority;
         using var app = new TestApp(new() { ["Spa:BaseUrl"] = host.Urls.Single() + "/" });
         var client = app.Client();
 
         var get = await client.GetAsync("/Bill/Print?billNo=L-1");
         Assert.Equal(HttpStatusCode.NonAuthoritativeInformation, get.StatusCode);
         Assert.Equal("react", get.Headers.GetValues("X-Front-End").Single());
-        Assert.Equal("GET /Bill/Print?billNo=L-1 ", await get.Content.ReadAsStringAsync());
+        Assert.Equal($"{frontEndHost} GET /Bill/Print?billNo=L-1 ", await get.Content.ReadAsStringAsync());
 
         var post = await client.PostAsync("/orders/new", new StringContent("{\"a\":1}", Encoding.UTF8, "application/json"));
-        Assert.Equal("POST /orders/new {\"a\":1}", await post.Content.ReadAsStringAsync());
+        Assert.Equal($"{frontEndHost} POST /orders/new {{\"a\":1}}", await post.Content.ReadAsStringAsync());
     }
 }

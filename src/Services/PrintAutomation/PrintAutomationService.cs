@@ -271,7 +271,7 @@ public sealed class PrintAutomationService : IPrintAutomationService
                 CreateNoWindow = true
             };
 
-            Process.Start(startInfo);
+            Process.Start(startInfo)?.Dispose();
 
             return new PrintDispatchTaskResult
             {
@@ -365,11 +365,14 @@ public sealed class PrintAutomationService : IPrintAutomationService
             throw new InvalidOperationException("Could not start Edge for PDF rendering.");
         }
 
+        // Both pipes are drained while Edge runs, so a full pipe cannot block it.
+        _ = process.StandardOutput.ReadToEndAsync(cancellationToken);
+        var stdErrTask = process.StandardError.ReadToEndAsync(cancellationToken);
         await process.WaitForExitAsync(cancellationToken);
 
         if (process.ExitCode != 0 || !File.Exists(pdfPath))
         {
-            var stdErr = await process.StandardError.ReadToEndAsync(cancellationToken);
+            var stdErr = await stdErrTask;
             throw new InvalidOperationException(string.IsNullOrWhiteSpace(stdErr)
                 ? "Edge PDF rendering failed."
                 : stdErr.Trim());
