@@ -8,11 +8,13 @@ namespace PmsAdvanceReport.Tests;
 
 public class PrintTests
 {
+    private static JsonElement AuthConfig(TestApp app) =>
+        JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ContentRoot, "AppData", "settings", "print", "auth", "print-auth.json"))).RootElement;
+
     private static async Task<string> LoginCookie(TestApp app, HttpClient client)
     {
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.PostAsJsonAsync("/api/PrintAuth/Login", new { accessCode = "wrong" })).StatusCode);
-        var config = JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ContentRoot, "AppData", "settings", "print", "auth", "print-auth.json")));
-        var login = await client.PostAsJsonAsync("/api/PrintAuth/Login", new { accessCode = config.RootElement.GetProperty("AccessCode").GetString() });
+        var login = await client.PostAsJsonAsync("/api/PrintAuth/Login", new { accessCode = AuthConfig(app).GetProperty("AccessCode").GetString() });
         var token = (await TestApp.Json(login)).GetProperty("sessionToken").GetString()!;
         Assert.Contains(login.Headers.GetValues("Set-Cookie"), c => c.StartsWith("pms_print_session="));
         return token;
@@ -58,9 +60,8 @@ public class PrintTests
         Assert.True(status.GetProperty("isAuthenticated").GetBoolean());
         Assert.Equal(token, status.GetProperty("cacheScope").GetString());
 
-        var config = JsonDocument.Parse(File.ReadAllText(Path.Combine(app.ContentRoot, "AppData", "settings", "print", "auth", "print-auth.json")));
         var oldPayload = $"{DateTime.UtcNow.AddYears(-6):O}|{Guid.NewGuid():N}";
-        using var hmac = new HMACSHA256(Convert.FromBase64String(config.RootElement.GetProperty("SessionSalt").GetString()!));
+        using var hmac = new HMACSHA256(Convert.FromBase64String(AuthConfig(app).GetProperty("SessionSalt").GetString()!));
         var oldToken = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{oldPayload}|{Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(oldPayload)))}"));
         var old = new HttpRequestMessage(HttpMethod.Get, "/api/PrintAuth/Status");
         old.Headers.Add("X-Print-Session", oldToken);
