@@ -44,7 +44,7 @@ public sealed class PrintAuthController : ControllerBase
         {
             HttpOnly = true,
             IsEssential = true,
-            Expires = DateTimeOffset.UtcNow.AddYears(5)
+            Expires = DateTimeOffset.UtcNow.AddYears(PrintSecurityStore.SessionLifetimeYears)
         });
 
         return Ok(new PrintLoginResult

@@ -13,6 +13,9 @@ namespace PmsAdvanceReport.Data;
 /// </summary>
 public sealed class PrintSecurityStore : IPrintSecurityStore
 {
+    /// <summary>Years a session token stays valid; the login cookie is given the same lifetime.</summary>
+    public const int SessionLifetimeYears = 5;
+
     private readonly string _authFolder;
     private readonly string _artifactsFolder;
     private PrintAuthConfig? _cachedConfig;
@@ -90,10 +93,10 @@ public sealed class PrintSecurityStore : IPrintSecurityStore
             using var hmac = new HMACSHA256(Convert.FromBase64String(GetConfig().SessionSalt));
             var expected = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(payload)));
             // The signature is compared in constant time, and the token lives as long as the login
-            // cookie: five years from the timestamp in the payload.
+            // cookie: SessionLifetimeYears from the timestamp in the payload.
             var issued = DateTime.Parse(parts[0], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             return CryptographicOperations.FixedTimeEquals(Encoding.UTF8.GetBytes(signature), Encoding.UTF8.GetBytes(expected))
-                && issued.AddYears(5) > DateTime.UtcNow;
+                && issued.AddYears(SessionLifetimeYears) > DateTime.UtcNow;
         }
         catch
         {
