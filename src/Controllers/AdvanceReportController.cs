@@ -23,7 +23,7 @@ public class AdvanceReportController : ControllerBase
             return requestedDbName;
         }
 
-        var accessor = HttpContext.RequestServices.GetService(typeof(IDatabaseContextAccessor)) as PmsAdvanceReport.Services.Context.IDatabaseContextAccessor;
+        var accessor = HttpContext.RequestServices.GetService(typeof(IDatabaseContextAccessor)) as IDatabaseContextAccessor;
         var currentDb = accessor?.GetCurrent()?.DatabaseName;
         if (string.IsNullOrWhiteSpace(currentDb))
         {
@@ -43,7 +43,7 @@ public class AdvanceReportController : ControllerBase
     [HttpGet("FilterOptions")]
     public ActionResult<object> FilterOptions([FromQuery] string? dbName)
     {
-        var logger = HttpContext.RequestServices.GetService(typeof(Microsoft.Extensions.Logging.ILogger<AdvanceReportController>)) as Microsoft.Extensions.Logging.ILogger<AdvanceReportController>;
+        var logger = HttpContext.RequestServices.GetService(typeof(ILogger<AdvanceReportController>)) as ILogger<AdvanceReportController>;
         if (logger is not null)
         {
             logger.LogDebug("FilterOptions called for dbName={dbName}", dbName);
@@ -85,8 +85,8 @@ public class AdvanceReportController : ControllerBase
             return BadRequest(new { error = "Invalid filter" });
         }
 
-        var cache = HttpContext.RequestServices.GetService(typeof(PmsAdvanceReport.Data.IFilterCacheService)) as PmsAdvanceReport.Data.IFilterCacheService;
-        var logger = HttpContext.RequestServices.GetService(typeof(Microsoft.Extensions.Logging.ILogger<AdvanceReportController>)) as Microsoft.Extensions.Logging.ILogger;
+        var cache = HttpContext.RequestServices.GetService(typeof(IFilterCacheService)) as IFilterCacheService;
+        var logger = HttpContext.RequestServices.GetService(typeof(ILogger<AdvanceReportController>)) as ILogger;
 
         try
         {
@@ -116,7 +116,7 @@ public class AdvanceReportController : ControllerBase
     [HttpGet("LoadSavedFilter")]
     public ActionResult<object> LoadSavedFilter()
     {
-        var logger = HttpContext.RequestServices.GetService(typeof(Microsoft.Extensions.Logging.ILogger<AdvanceReportController>)) as Microsoft.Extensions.Logging.ILogger<AdvanceReportController>;
+        var logger = HttpContext.RequestServices.GetService(typeof(ILogger<AdvanceReportController>)) as ILogger<AdvanceReportController>;
 
         try
         {
@@ -126,7 +126,7 @@ public class AdvanceReportController : ControllerBase
                 return new JsonResult(null);
             }
 
-            var cache = HttpContext.RequestServices.GetService(typeof(PmsAdvanceReport.Data.IFilterCacheService)) as PmsAdvanceReport.Data.IFilterCacheService;
+            var cache = HttpContext.RequestServices.GetService(typeof(IFilterCacheService)) as IFilterCacheService;
             var filter = cache is not null ? cache.GetFilter(key) : null;
             if (filter is null)
             {
@@ -163,7 +163,7 @@ public class AdvanceReportController : ControllerBase
     [HttpPost("SalesmanDailyHqtrCompany")]
     public ActionResult<SalesmanDailyHqtrCompanyReportVm> SalesmanDailyHqtrCompany([FromBody] SalesmanDailyHqtrCompanyFilterVm filter)
     {
-        var logger = HttpContext.RequestServices.GetService(typeof(Microsoft.Extensions.Logging.ILogger<AdvanceReportController>)) as Microsoft.Extensions.Logging.ILogger<AdvanceReportController>;
+        var logger = HttpContext.RequestServices.GetService(typeof(ILogger<AdvanceReportController>)) as ILogger<AdvanceReportController>;
         try
         {
             filter.DbName = ResolveDbName(filter.DbName);
