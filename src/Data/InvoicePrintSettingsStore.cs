@@ -167,7 +167,7 @@ public sealed class InvoicePrintSettingsStore : IInvoicePrintSettingsStore
         settings.Db = string.IsNullOrWhiteSpace(settings.Db) ? "pms12.accdb" : settings.Db.Trim();
         settings.EditorMode = string.Equals(settings.EditorMode, "source", StringComparison.OrdinalIgnoreCase) ? "source" : "visual";
         settings.DefaultAction = string.IsNullOrWhiteSpace(settings.DefaultAction) ? "none" : settings.DefaultAction.Trim().ToLowerInvariant();
-        settings.DefaultActions = (settings.DefaultActions ?? new System.Collections.Generic.List<string>())
+        settings.DefaultActions = (settings.DefaultActions ?? new List<string>())
             .Where(action => !string.IsNullOrWhiteSpace(action))
             .Select(action => action.Trim().ToLowerInvariant())
             .Distinct()
@@ -189,11 +189,11 @@ public sealed class InvoicePrintSettingsStore : IInvoicePrintSettingsStore
             : settings.ShareText.Trim();
         settings.WhatsAppNumber = settings.WhatsAppNumber?.Trim() ?? string.Empty;
         settings.PrinterName = settings.PrinterName?.Trim() ?? string.Empty;
-        settings.ArtifactAccessMode = string.Equals(settings.ArtifactAccessMode, "public", StringComparison.OrdinalIgnoreCase)
-            ? "public"
-            : string.Equals(settings.ArtifactAccessMode, "private", StringComparison.OrdinalIgnoreCase)
-                ? "private"
-                : "authenticated";
+        settings.ArtifactAccessMode = string.Equals(settings.ArtifactAccessMode, ArtifactAccessMode.Public, StringComparison.OrdinalIgnoreCase)
+            ? ArtifactAccessMode.Public
+            : string.Equals(settings.ArtifactAccessMode, ArtifactAccessMode.Private, StringComparison.OrdinalIgnoreCase)
+                ? ArtifactAccessMode.Private
+                : ArtifactAccessMode.Authenticated;
 
         return settings;
     }

@@ -97,7 +97,7 @@ public sealed class PrintLoginResult
 
     public string CacheScope { get; set; } = "public-cache";
 
-    public string AccessMode { get; set; } = "authenticated";
+    public string AccessMode { get; set; } = ArtifactAccessMode.Authenticated;
 }
 
 public sealed class PrinterInfo
@@ -152,7 +152,7 @@ public sealed class PrintSessionState
 
     public string CacheScope { get; set; } = "public-cache";
 
-    public string AccessMode { get; set; } = "authenticated";
+    public string AccessMode { get; set; } = ArtifactAccessMode.Authenticated;
 }
 
 /// <summary>
@@ -166,7 +166,7 @@ public sealed class PrintArtifactMetadata
 
     public string? PdfFilePath { get; set; }
 
-    public string AccessMode { get; set; } = "authenticated";
+    public string AccessMode { get; set; } = ArtifactAccessMode.Authenticated;
 }
 
 public sealed class PrintArtifactRequest
