@@ -18,8 +18,7 @@ public class SchemaController : ControllerBase
         try
         {
             var extractor = new SchemaExtractor();
-            var path = "database/schema";
-            var files = extractor.GenerateSchemaFiles(dbName, path);
+            var files = extractor.GenerateSchemaFiles(dbName, "database/schema");
             
             return Ok(new { success = true, files = files });
         }

@@ -456,7 +456,7 @@ LEFT JOIN district ON district.districtno = cust.partydistrict
                 {
                     InvDate = invDate,
                     SalesmanId = saId,
-                    SalesmanName = string.IsNullOrWhiteSpace(saName) ? "BLANK" : saName!,
+                    SalesmanName = string.IsNullOrWhiteSpace(saName) ? "BLANK" : saName,
                     HqtrName = hqName ?? string.Empty,
                     HqtrId = hqId,
                     CompanyName = cmpName ?? string.Empty,
